@@ -179,8 +179,9 @@ namespace EvbeRia
             if(m_EngineTypes.TryGetValue(szExt, out eType))
             {
                 // Engines are created once per type and reused across documents. Only the current
-                // engine is switched, and the instances are released in CloseAll.
-                if (m_CurrentEngine != null && m_CurrentEngine.GetEngineType() == eType)
+                // engine is switched, and the instances are released in CloseAll. A real extension
+                // given always takes the switch, where a diagram is opened from its copy.
+                if (m_fRealExt && m_CurrentEngine != null && m_CurrentEngine.GetEngineType() == eType)
                 {
                     return m_CurrentEngine.OpenDocument(szPath);
                 }

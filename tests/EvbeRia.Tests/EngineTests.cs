@@ -82,5 +82,31 @@ namespace EvbeRia.Tests
             Assert.Null(engine.GetReferences(out eRes));
             Assert.Equal(OfficeResCode.Res_NotOpened, eRes);
         }
+
+        [Fact]
+        public void DiagramsUnderAnotherExtensionAreOpenedFromTheirCopies()
+        {
+            string szCopyDir = Path.Combine(Path.GetTempPath(), "BCTemp\\Meridian");
+            string szFirst = TestFiles.Copy("diagram.vsdx", "plan-" + Guid.NewGuid().ToString("N") + ".bin");
+            string szSecond = TestFiles.Copy("diagram2.vsdx", "plan-" + Guid.NewGuid().ToString("N") + ".bin");
+            string szSecondCopy = Path.Combine(szCopyDir, Path.ChangeExtension(Path.GetFileName(szSecond), ".vsdx"));
+            LorviRiaEngine engine = new LorviRiaEngine();
+            IProperties props = engine.CreatePropertiesCollection();
+            IProperty title = TestFiles.Add(props, "Title", false);
+
+            Assert.Equal(OfficeResCode.Res_OK, TestFiles.OpenBehindLicence(engine, szFirst, ".vsdx"));
+            Assert.True(File.Exists(Path.Combine(szCopyDir, Path.ChangeExtension(Path.GetFileName(szFirst), ".vsdx"))));
+            engine.ReadProperties(props);
+            Assert.Equal("Quarterly Report", title.PropertyValue);
+
+            Assert.Equal(OfficeResCode.Res_OK, engine.OpenDocument(szSecond, ".vsdx"));
+            Assert.True(File.Exists(szSecondCopy));
+            engine.ReadProperties(props);
+            Assert.Equal("Floor Plan", title.PropertyValue);
+
+            engine.CloseDocument();
+            Assert.False(File.Exists(szSecondCopy));
+            engine.CloseAll();
+        }
     }
 }
