@@ -1,7 +1,11 @@
 // Stand-in for Aspose.Cells: a workbook's properties over NPOI; it lists no pictures or OLE objects of legacy binary files.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Aspose.Cells.Properties;
+using NPOI.OpenXml4Net.OPC;
 
 namespace Aspose.Cells
 {
@@ -21,14 +25,63 @@ namespace Aspose.Cells
             m_File = new OfficeFile(file);
             BuiltInDocumentProperties = new BuiltInDocumentPropertyCollection(m_File);
             CustomDocumentProperties = new CustomDocumentPropertyCollection(m_File);
-            Worksheets = new List<Worksheet>();
         }
 
         public BuiltInDocumentPropertyCollection BuiltInDocumentProperties { get; private set; }
 
         public CustomDocumentPropertyCollection CustomDocumentProperties { get; private set; }
 
-        public List<Worksheet> Worksheets { get; private set; }
+        /// <summary>
+        /// The worksheets in workbook order, each with the pictures of its drawing part and the
+        /// OLE objects of its sheet part. A legacy binary workbook lists none.
+        /// </summary>
+        public List<Worksheet> Worksheets
+        {
+            get
+            {
+                XNamespace nsS = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+                XNamespace nsXdr = "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing";
+                List<Worksheet> sheets = new List<Worksheet>();
+                PackagePart workbookPart = m_File.GetMainPart();
+                if (workbookPart == null)
+                {
+                    return sheets;
+                }
+                XDocument workbookXml = OfficeFile.LoadXml(workbookPart);
+                List<string> externalRefIds = OfficeFile.GetElements(workbookXml, nsS + "externalReference").Select(extRef => (string)extRef.Attribute(OfficeFile.s_nsR + "id")).ToList();
+                foreach (XElement sheet in OfficeFile.GetElements(workbookXml, nsS + "sheet"))
+                {
+                    Worksheet worksheet = new Worksheet();
+                    PackagePart sheetPart = OfficeFile.GetRelatedPart(workbookPart, (string)sheet.Attribute(OfficeFile.s_nsR + "id"));
+                    XDocument sheetXml = OfficeFile.LoadXml(sheetPart);
+                    foreach (XElement drawing in OfficeFile.GetElements(sheetXml, nsS + "drawing"))
+                    {
+                        PackagePart drawingPart = OfficeFile.GetRelatedPart(sheetPart, (string)drawing.Attribute(OfficeFile.s_nsR + "id"));
+                        foreach (XElement pic in OfficeFile.GetElements(OfficeFile.LoadXml(drawingPart), nsXdr + "pic"))
+                        {
+                            string szTarget = OfficeFile.GetPictureLink(drawingPart, pic);
+                            worksheet.Pictures.Add(new Picture { IsLink = szTarget != null, SourceFullName = szTarget ?? string.Empty });
+                        }
+                    }
+                    foreach (XElement oleObject in OfficeFile.GetElements(sheetXml, nsS + "oleObject"))
+                    {
+                        // A link such as [1]!'' names the workbook's first external reference, whose
+                        // externalLink part holds the oleLink to the linked file.
+                        Match linkMatch = Regex.Match((string)oleObject.Attribute("link") ?? string.Empty, @"^\[(\d+)\]");
+                        string szTarget = null;
+                        if (linkMatch.Success)
+                        {
+                            PackagePart linkPart = OfficeFile.GetRelatedPart(workbookPart, externalRefIds[int.Parse(linkMatch.Groups[1].Value) - 1]);
+                            XElement oleLink = OfficeFile.GetElements(OfficeFile.LoadXml(linkPart), nsS + "oleLink").FirstOrDefault();
+                            szTarget = oleLink != null ? OfficeFile.GetExternalTarget(linkPart, (string)oleLink.Attribute(OfficeFile.s_nsR + "id")) : null;
+                        }
+                        worksheet.OleObjects.Add(new OleObject { IsLink = oleObject.Attribute("link") != null, ObjectSourceFullName = szTarget ?? string.Empty });
+                    }
+                    sheets.Add(worksheet);
+                }
+                return sheets;
+            }
+        }
 
         public void Save(string fileName)
         {

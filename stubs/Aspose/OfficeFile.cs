@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using POIXMLProperties = NPOI.POIXMLProperties;
 using NPOI.HPSF;
 using NPOI.OpenXml4Net.OPC;
@@ -104,13 +105,69 @@ namespace Aspose
             }
         }
 
+        #region Parts and links
+
+        internal static readonly XNamespace s_nsA = "http://schemas.openxmlformats.org/drawingml/2006/main";
+        internal static readonly XNamespace s_nsR = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+        static readonly XNamespace s_nsMc = "http://schemas.openxmlformats.org/markup-compatibility/2006";
+
         /// <summary>
-        /// The OPC package of an XML format file, null for a legacy binary one.
+        /// The part the package's officeDocument relationship names (the main document, workbook
+        /// or presentation), or null for a legacy binary file, whose drawing records the stand-in
+        /// does not read.
         /// </summary>
-        internal OPCPackage Package
+        internal PackagePart GetMainPart()
         {
-            get { return m_Package; }
+            if (m_Package == null)
+            {
+                return null;
+            }
+            PackageRelationshipCollection rels = m_Package.GetRelationshipsByType(s_nsR.NamespaceName + "/officeDocument");
+            return rels.Size > 0 ? m_Package.GetPart(rels.GetRelationship(0)) : null;
         }
+
+        internal static XDocument LoadXml(PackagePart part)
+        {
+            using (Stream stream = part.GetInputStream())
+            {
+                return XDocument.Load(stream);
+            }
+        }
+
+        internal static PackagePart GetRelatedPart(PackagePart source, string szRelId)
+        {
+            return source.GetRelatedPart(source.GetRelationship(szRelId));
+        }
+
+        /// <summary>
+        /// The target, as written, of a relationship with TargetMode="External"; null when there is
+        /// no such relationship.
+        /// </summary>
+        internal static string GetExternalTarget(PackagePart source, string szRelId)
+        {
+            PackageRelationship rel = szRelId != null ? source.GetRelationship(szRelId) : null;
+            return rel != null && rel.TargetMode == TargetMode.External ? rel.TargetUri.OriginalString : null;
+        }
+
+        /// <summary>
+        /// The external target of a picture's a:blip r:link, null for an embedded picture.
+        /// </summary>
+        internal static string GetPictureLink(PackagePart part, XElement picture)
+        {
+            XElement blip = GetElements(picture, s_nsA + "blip").FirstOrDefault();
+            return blip != null ? GetExternalTarget(part, (string)blip.Attribute(s_nsR + "link")) : null;
+        }
+
+        /// <summary>
+        /// The elements of that name in the part, leaving out the copies that a consumer reads only
+        /// in place of the markup it does not know (mc:Fallback).
+        /// </summary>
+        internal static IEnumerable<XElement> GetElements(XContainer container, XName name)
+        {
+            return container.Descendants(name).Where(element => !element.Ancestors(s_nsMc + "Fallback").Any());
+        }
+
+        #endregion
 
         #region Built-in properties
 

@@ -1,6 +1,9 @@
 // Stand-in for Aspose.Slides: a presentation's properties over NPOI; it lists no shapes of legacy binary files.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using NPOI.OpenXml4Net.OPC;
 
 namespace Aspose.Slides
 {
@@ -19,12 +22,49 @@ namespace Aspose.Slides
         {
             m_File = new OfficeFile(file);
             DocumentProperties = new DocumentProperties(m_File);
-            Slides = new List<ISlide>();
         }
 
         public IDocumentProperties DocumentProperties { get; private set; }
 
-        public List<ISlide> Slides { get; private set; }
+        /// <summary>
+        /// The slides in presentation order, each with the top-level shapes of its shape tree that
+        /// are pictures (p:pic) or OLE object frames (a p:graphicFrame holding a p:oleObj). A
+        /// legacy binary presentation lists none.
+        /// </summary>
+        public List<ISlide> Slides
+        {
+            get
+            {
+                XNamespace nsP = "http://schemas.openxmlformats.org/presentationml/2006/main";
+                List<ISlide> slides = new List<ISlide>();
+                PackagePart presentationPart = m_File.GetMainPart();
+                if (presentationPart == null)
+                {
+                    return slides;
+                }
+                foreach (XElement slideId in OfficeFile.GetElements(OfficeFile.LoadXml(presentationPart), nsP + "sldId"))
+                {
+                    Slide slide = new Slide();
+                    PackagePart slidePart = OfficeFile.GetRelatedPart(presentationPart, (string)slideId.Attribute(OfficeFile.s_nsR + "id"));
+                    XElement shapeTree = OfficeFile.GetElements(OfficeFile.LoadXml(slidePart), nsP + "spTree").FirstOrDefault();
+                    foreach (XElement shape in shapeTree != null ? shapeTree.Elements() : Enumerable.Empty<XElement>())
+                    {
+                        XElement oleObj = OfficeFile.GetElements(shape, nsP + "oleObj").FirstOrDefault();
+                        if (shape.Name == nsP + "pic")
+                        {
+                            slide.Shapes.Add(new PictureFrame { LinkPathLong = OfficeFile.GetPictureLink(slidePart, shape) ?? string.Empty });
+                        }
+                        else if (shape.Name == nsP + "graphicFrame" && oleObj != null)
+                        {
+                            string szTarget = OfficeFile.GetExternalTarget(slidePart, (string)oleObj.Attribute(OfficeFile.s_nsR + "id"));
+                            slide.Shapes.Add(new OleObjectFrame { IsObjectLink = oleObj.Element(nsP + "link") != null, LinkPathLong = szTarget ?? string.Empty });
+                        }
+                    }
+                    slides.Add(slide);
+                }
+                return slides;
+            }
+        }
 
         /// <summary>
         /// The document is written back in the container it was loaded from; the callers always
@@ -136,6 +176,42 @@ namespace Aspose.Slides
     public interface ISlide
     {
         IEnumerable<IShape> Shapes { get; }
+    }
+
+    internal class Slide : ISlide
+    {
+        internal readonly List<IShape> Shapes = new List<IShape>();
+
+        IEnumerable<IShape> ISlide.Shapes
+        {
+            get { return Shapes; }
+        }
+    }
+
+    internal class OleObjectFrame : IOleObjectFrame
+    {
+        public bool IsObjectLink { get; internal set; }
+
+        public string LinkPathLong { get; internal set; }
+    }
+
+    /// <summary>
+    /// A picture frame, its fill format and its picture in one: the stand-in keeps only the
+    /// picture's link path, "" for an embedded picture.
+    /// </summary>
+    internal class PictureFrame : IPictureFrame, IPictureFillFormat, ISlidesPicture
+    {
+        public IPictureFillFormat PictureFormat
+        {
+            get { return this; }
+        }
+
+        public ISlidesPicture Picture
+        {
+            get { return this; }
+        }
+
+        public string LinkPathLong { get; internal set; }
     }
 
     public interface IShape

@@ -1,7 +1,11 @@
 // Stand-in for Aspose.Words: a Word document's properties over NPOI; it lists no shapes of legacy binary files.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Aspose.Words.Drawing;
 using Aspose.Words.Properties;
+using NPOI.OpenXml4Net.OPC;
 
 namespace Aspose.Words
 {
@@ -36,9 +40,43 @@ namespace Aspose.Words
 
         public CustomDocumentProperties CustomDocumentProperties { get; private set; }
 
+        /// <summary>
+        /// One image Shape for each picture of the main document part and its header and footer
+        /// parts: each a:blip in a w:drawing and each v:imagedata in a w:pict. Shapes are the only
+        /// nodes the stand-in knows, and they are always searched for in the whole document.
+        /// </summary>
         public IEnumerable<Node> GetChildNodes(NodeType nodeType, bool isDeep)
         {
-            return new List<Node>();
+            XNamespace nsW = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+            XNamespace nsV = "urn:schemas-microsoft-com:vml";
+            List<Node> shapes = new List<Node>();
+            PackagePart mainPart = m_File.GetMainPart();
+            if (mainPart == null)
+            {
+                return shapes;
+            }
+            List<PackagePart> parts = new List<PackagePart> { mainPart };
+            foreach (string szType in new[] { "/header", "/footer" })
+            {
+                foreach (PackageRelationship rel in mainPart.GetRelationshipsByType(OfficeFile.s_nsR.NamespaceName + szType))
+                {
+                    parts.Add(mainPart.GetRelatedPart(rel));
+                }
+            }
+            foreach (PackagePart part in parts)
+            {
+                XDocument xml = OfficeFile.LoadXml(part);
+                IEnumerable<string> relIds = OfficeFile.GetElements(xml, nsW + "drawing").SelectMany(drawing => OfficeFile.GetElements(drawing, OfficeFile.s_nsA + "blip"))
+                    .Select(blip => (string)blip.Attribute(OfficeFile.s_nsR + "link"))
+                    .Concat(OfficeFile.GetElements(xml, nsW + "pict").SelectMany(pict => OfficeFile.GetElements(pict, nsV + "imagedata"))
+                    .Select(imageData => (string)imageData.Attribute(OfficeFile.s_nsR + "id")));
+                foreach (string szRelId in relIds)
+                {
+                    string szTarget = OfficeFile.GetExternalTarget(part, szRelId);
+                    shapes.Add(new Shape { IsImage = true, ImageData = new ImageData { IsLink = szTarget != null, SourceFullName = szTarget ?? string.Empty } });
+                }
+            }
+            return shapes;
         }
 
         /// <summary>
