@@ -86,20 +86,19 @@ namespace EvbeRia.Tests
         [Fact]
         public void DiagramsUnderAnotherExtensionAreOpenedFromTheirCopies()
         {
-            string szCopyDir = Path.Combine(Path.GetTempPath(), "BCTemp\\Meridian");
             string szFirst = TestFiles.Copy("diagram.vsdx", "plan-" + Guid.NewGuid().ToString("N") + ".bin");
             string szSecond = TestFiles.Copy("diagram2.vsdx", "plan-" + Guid.NewGuid().ToString("N") + ".bin");
-            string szSecondCopy = Path.Combine(szCopyDir, Path.ChangeExtension(Path.GetFileName(szSecond), ".vsdx"));
             LorviRiaEngine engine = new LorviRiaEngine();
             IProperties props = engine.CreatePropertiesCollection();
             IProperty title = TestFiles.Add(props, "Title", false);
 
             Assert.Equal(OfficeResCode.Res_OK, TestFiles.OpenBehindLicence(engine, szFirst, ".vsdx"));
-            Assert.True(File.Exists(Path.Combine(szCopyDir, Path.ChangeExtension(Path.GetFileName(szFirst), ".vsdx"))));
+            Assert.True(File.Exists(FindCopy(szFirst)));
             engine.ReadProperties(props);
             Assert.Equal("Quarterly Report", title.PropertyValue);
 
             Assert.Equal(OfficeResCode.Res_OK, engine.OpenDocument(szSecond, ".vsdx"));
+            string szSecondCopy = FindCopy(szSecond);
             Assert.True(File.Exists(szSecondCopy));
             engine.ReadProperties(props);
             Assert.Equal("Floor Plan", title.PropertyValue);
@@ -107,6 +106,23 @@ namespace EvbeRia.Tests
             engine.CloseDocument();
             Assert.False(File.Exists(szSecondCopy));
             engine.CloseAll();
+        }
+
+        /// <summary>
+        /// The engine's copy of szPath under .vsdx: searched for in the folders directly under the temp
+        /// path whose names start with "BCTemp", with their subfolders (one folder or two, by platform).
+        /// </summary>
+        private static string FindCopy(string szPath)
+        {
+            string szName = Path.ChangeExtension(Path.GetFileName(szPath), ".vsdx");
+            foreach (string szDir in Directory.GetDirectories(Path.GetTempPath(), "BCTemp*"))
+            {
+                foreach (string szFile in Directory.GetFiles(szDir, szName, SearchOption.AllDirectories))
+                {
+                    return szFile;
+                }
+            }
+            return null;
         }
     }
 }
