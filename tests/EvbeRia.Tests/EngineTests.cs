@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using EvbeRia;
 using Xunit;
 
@@ -115,14 +116,9 @@ namespace EvbeRia.Tests
         private static string FindCopy(string szPath)
         {
             string szName = Path.ChangeExtension(Path.GetFileName(szPath), ".vsdx");
-            foreach (string szDir in Directory.GetDirectories(Path.GetTempPath(), "BCTemp*"))
-            {
-                foreach (string szFile in Directory.GetFiles(szDir, szName, SearchOption.AllDirectories))
-                {
-                    return szFile;
-                }
-            }
-            return null;
+            return Directory.GetDirectories(Path.GetTempPath(), "BCTemp*")
+                .SelectMany(szDir => Directory.GetFiles(szDir, szName, SearchOption.AllDirectories))
+                .FirstOrDefault();
         }
     }
 }
