@@ -108,13 +108,21 @@ namespace EvbeRia
 				}
 				else
 				{
-					// The save format follows the extension. A ".vsdm" file (compared
-					// case-insensitively) keeps the macro-enabled format, and any other extension
+					// The save format follows the extension, compared case-insensitively. A
+					// ".vsdm", ".vdx" or ".vsd" file keeps its own format, and any other extension
 					// is written as VSDX content under the original path.
 					SaveFileFormat saveFmt = SaveFileFormat.VSDX;
 					if (string.Compare(Path.GetExtension(m_szOpenedDocument), ".vsdm", StringComparison.OrdinalIgnoreCase) == 0)
 					{
 						saveFmt = SaveFileFormat.VSDM;
+					}
+					else if (string.Compare(Path.GetExtension(m_szOpenedDocument), ".vdx", StringComparison.OrdinalIgnoreCase) == 0)
+					{
+						saveFmt = SaveFileFormat.VDX;
+					}
+					else if (string.Compare(Path.GetExtension(m_szOpenedDocument), ".vsd", StringComparison.OrdinalIgnoreCase) == 0)
+					{
+						saveFmt = SaveFileFormat.VSD;
 					}
 					try
 					{

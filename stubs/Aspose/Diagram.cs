@@ -23,6 +23,8 @@ namespace Aspose.Diagram
     {
         VSDX,
         VSDM,
+        VDX,
+        VSD,
     }
 
     /// <summary>
@@ -46,10 +48,15 @@ namespace Aspose.Diagram
         public DocumentProperties DocumentProps { get; private set; }
 
         /// <summary>
-        /// The diagram is written back as the OPC package it was loaded from.
+        /// The diagram is written back as the OPC package it was loaded from. The XML (VDX) and
+        /// binary (VSD) formats are not written here, and asking for one throws.
         /// </summary>
         public void Save(string fileName, SaveFileFormat format)
         {
+            if (format != SaveFileFormat.VSDX && format != SaveFileFormat.VSDM)
+            {
+                throw new NotSupportedException("The diagram '" + fileName + "' cannot be written as " + format + ".");
+            }
             m_File.Save(fileName);
         }
 
