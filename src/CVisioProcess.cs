@@ -112,15 +112,16 @@ namespace EvbeRia
 					// ".vsdm", ".vdx" or ".vsd" file keeps its own format, and any other extension
 					// is written as VSDX content under the original path.
 					SaveFileFormat saveFmt = SaveFileFormat.VSDX;
-					if (string.Compare(Path.GetExtension(m_szOpenedDocument), ".vsdm", StringComparison.OrdinalIgnoreCase) == 0)
+					string szExt = Path.GetExtension(m_szOpenedDocument);
+					if (string.Compare(szExt, ".vsdm", StringComparison.OrdinalIgnoreCase) == 0)
 					{
 						saveFmt = SaveFileFormat.VSDM;
 					}
-					else if (string.Compare(Path.GetExtension(m_szOpenedDocument), ".vdx", StringComparison.OrdinalIgnoreCase) == 0)
+					else if (string.Compare(szExt, ".vdx", StringComparison.OrdinalIgnoreCase) == 0)
 					{
 						saveFmt = SaveFileFormat.VDX;
 					}
-					else if (string.Compare(Path.GetExtension(m_szOpenedDocument), ".vsd", StringComparison.OrdinalIgnoreCase) == 0)
+					else if (string.Compare(szExt, ".vsd", StringComparison.OrdinalIgnoreCase) == 0)
 					{
 						saveFmt = SaveFileFormat.VSD;
 					}
