@@ -104,7 +104,7 @@ namespace EvbeRia
         {
             CProperty pProp = new CProperty();
             m_Properties.Add(pProp);
-            return pProp as IProperty;
+            return pProp;
         }
         /// <summary>
         /// This returns the live list and not a copy, so changes the caller makes go straight into
@@ -194,28 +194,28 @@ namespace EvbeRia
                             {
                                 m_WordEngine = new CWordProcess();
                             }
-                            m_CurrentEngine = m_WordEngine as IDocAccess;
+                            m_CurrentEngine = m_WordEngine;
                             break;
                         case AsposeEngineType.AsposeExcelDoc:
                             if (m_ExcelEngine == null)
                             {
                                 m_ExcelEngine = new CExcelProcess();
                             }
-                            m_CurrentEngine = m_ExcelEngine as IDocAccess;
+                            m_CurrentEngine = m_ExcelEngine;
                             break;
                         case AsposeEngineType.AsposePPDoc:
                             if (m_PPEngine == null)
                             {
                                 m_PPEngine = new CPPProcess();
                             }
-                            m_CurrentEngine = m_PPEngine as IDocAccess;
+                            m_CurrentEngine = m_PPEngine;
                             break;
                         case AsposeEngineType.AsposeVisioDoc:
                             if (m_VisioEngine == null)
                             {
                                 m_VisioEngine = new CVisioProcess();
                             }
-                            m_CurrentEngine = m_VisioEngine as IDocAccess;
+                            m_CurrentEngine = m_VisioEngine;
                             // Diagram files under a different extension are opened from a copy
                             // renamed to the real extension, so the engine sees the right
                             // extension. The original file is never opened in this case.
