@@ -24,7 +24,7 @@ namespace EvbeRia
         /// Type_Unknown, which callers treat as unsupported, so such a property is never reported
         /// valid.
         /// </summary>
-        private PropertyTypes ExcellTypeToInternal(PropertyType excelType)
+        private PropertyTypes ExcelTypeToInternal(PropertyType excelType)
         {
             PropertyTypes retVal = PropertyTypes.Type_Unknown;
             switch(excelType)
@@ -169,7 +169,7 @@ namespace EvbeRia
                     }
                     if(excProp != null)
                     {
-                        iProp.Type = ExcellTypeToInternal(excProp.Type);
+                        iProp.Type = ExcelTypeToInternal(excProp.Type);
                         if( iProp.Type != PropertyTypes.Type_Unknown)
                         {
                             iProp.PropertyValue = excProp.Value;
