@@ -249,8 +249,7 @@ namespace EvbeRia
                                 // leaves the document clean.
                                 if (excProp.Value.Equals(iProp.PropertyValue))
                                     continue;
-                                PropertyType eType = excProp.Type;
-                                switch (eType)
+                                switch (excProp.Type)
                                 {
                                     case PropertyType.Boolean:
                                         {
