@@ -126,7 +126,7 @@ namespace EvbeRia
         public static readonly string m_Lic = "Aspose.Total.NET.lic";
         internal Dictionary<string, AsposeEngineType> m_EngineTypes;
         string m_szCopyName = string.Empty;
-        bool m_fRealExt;
+        bool m_fOwnExt;
         bool m_fDeleteCopy;
 
         IDocAccess m_CurrentEngine;
@@ -168,12 +168,12 @@ namespace EvbeRia
                 // all lower case. A path with no extension gives "", which is not a key and ends
                 // in Res_NotSupported.
                 szExt = Path.GetExtension(szPath).ToLower();
-                m_fRealExt = true;
+                m_fOwnExt = true;
             }
             else
             {
                 szExt = Path.GetExtension(szRealExt).ToLower();
-                m_fRealExt = false;
+                m_fOwnExt = false;
             }
             AsposeEngineType eType = AsposeEngineType.AsposeUnknown;
             if(m_EngineTypes.TryGetValue(szExt, out eType))
@@ -181,7 +181,7 @@ namespace EvbeRia
                 // Engines are created once per type and reused across documents. Only the current
                 // engine is switched, and the instances are released in CloseAll. A real extension
                 // given always takes the switch, where a diagram is opened from its copy.
-                if (m_fRealExt && m_CurrentEngine != null && m_CurrentEngine.GetEngineType() == eType)
+                if (m_fOwnExt && m_CurrentEngine != null && m_CurrentEngine.GetEngineType() == eType)
                 {
                     return m_CurrentEngine.OpenDocument(szPath);
                 }
@@ -219,7 +219,7 @@ namespace EvbeRia
                             // Diagram files under a different extension are opened from a copy
                             // renamed to the real extension, so the engine sees the right
                             // extension. The original file is never opened in this case.
-                            if (!m_fRealExt)
+                            if (!m_fOwnExt)
                             {
                                 CreateFileCopy(szPath, szRealExt);
                                 return m_CurrentEngine.OpenDocument(m_szCopyName);
@@ -235,9 +235,9 @@ namespace EvbeRia
         }
         public OfficeResCode SaveDocument()
         {
-            // m_fRealExt is false whenever a real extension was given, for any document type, so
+            // m_fOwnExt is false whenever a real extension was given, for any document type, so
             // such documents are never saved, not even the ones opened from their own path.
-            if (!m_fRealExt)
+            if (!m_fOwnExt)
             {
                 return OfficeResCode.Res_CannotSave;
             }
